@@ -7,7 +7,7 @@ using Unity.Netcode;
 /// </summary>
 public class PilotStation : TaskBase
 {
-    public NetworkVariable<Vector3> nDirection; // Required for movement
+    public NetworkVariable<Vector3> nDirection = new NetworkVariable<Vector3>(); // Required for movement
     private const float _THRUST_FORCE = 400; // Multiplied by input axes on update
     private const float _GYRO_FORCE = 10; // Probably unused at the moment
     private const float _DAMPER_FORCE = 100;

@@ -8,7 +8,7 @@ public class Steam : NetworkBehaviour
         // Knockback runs only on the server and shifts the player five units back.
         if (other.TryGetComponent<PlayerController>(out _) && IsServer)
         {
-            other.transform.Translate(-other.transform.forward * 5);
+            other.transform.Translate(-other.transform.forward * 5, Space.World);
         }
     }
 }
