@@ -37,7 +37,7 @@ namespace Unity.Services.Core
         }
     }
 
-    // The services' server-side state, read and written whole around each change.
+    // The services' server-side state: read whole, and written whole after each change.
     internal class ServiceStore
     {
         public Dictionary<string, string> PlayerIds { get; set; } = new Dictionary<string, string>();
@@ -46,9 +46,11 @@ namespace Unity.Services.Core
 
         static string FilePath => Environment.GetEnvironmentVariable("SERVICES_STORE") ?? Path.Combine(Path.GetTempPath(), "services.json");
 
+        internal static ServiceStore Read() => File.Exists(FilePath) ? JsonSerializer.Deserialize<ServiceStore>(File.ReadAllText(FilePath)) : new ServiceStore();
+
         internal static T Change<T>(Func<ServiceStore, T> change)
         {
-            ServiceStore store = File.Exists(FilePath) ? JsonSerializer.Deserialize<ServiceStore>(File.ReadAllText(FilePath)) : new ServiceStore();
+            ServiceStore store = Read();
             T result = change(store);
             File.WriteAllText(FilePath, JsonSerializer.Serialize(store));
             return result;
@@ -199,7 +201,7 @@ namespace Unity.Services.Lobbies
         // AvailableSlots and GT are the only filter field and operator here, Created the only order.
         public Task<QueryResponse> QueryLobbiesAsync(QueryLobbiesOptions options)
         {
-            IEnumerable<Lobby> lobbies = ServiceStore.Change(store => store.Lobbies);
+            IEnumerable<Lobby> lobbies = ServiceStore.Read().Lobbies;
             foreach (QueryFilter filter in options.Filters ?? new List<QueryFilter>())
                 lobbies = lobbies.Where(lobby => lobby.MaxPlayers - lobby.Players.Count > int.Parse(filter.Value));
             foreach (QueryOrder order in options.Order ?? new List<QueryOrder>())
@@ -264,7 +266,7 @@ namespace Unity.Services.Relay
 
         public Task<JoinAllocation> JoinAllocationAsync(string joinCode) => Task.FromResult(new JoinAllocation
         {
-            AllocationId = ServiceStore.Change(store => store.JoinCodes.TryGetValue(joinCode, out Guid id) ? id : throw new RelayServiceException($"Join code {joinCode} not found"))
+            AllocationId = ServiceStore.Read().JoinCodes.TryGetValue(joinCode, out Guid id) ? id : throw new RelayServiceException($"Join code {joinCode} not found")
         });
     }
 }
