@@ -21,11 +21,10 @@ public class LobbyManager : MonoBehaviour
 
     private void Awake()
     {
-        // Singleton: a second copy removes only this component, not its GameObject, and both
-        // copies still get DontDestroyOnLoad.
+        // Singleton: a second copy removes its whole GameObject, so only the first is kept.
         if (Instance != null && Instance != this)
         {
-            Destroy(this);
+            Destroy(gameObject);
         }
         else
         {

@@ -59,14 +59,14 @@ public class PauseGame : NetworkBehaviour
             NetworkManager.Singleton.Shutdown();
             LobbyManager.Instance.DeleteLobby();
         }
-        if (IsClient==true)
+        // Netcode shuts down at the end of the frame, so a host is still a client here.
+        else if (IsClient==true)
         {
             LobbyManager.Instance.LeaveLobby();
             if (IsOwner)
             {
                 SwitchToMenuServerRpc();
             }
-            SwitchToLobbyServerRpc();
             DisonnectServerRpc(NetworkManager.Singleton.LocalClientId);
         }
     }

@@ -110,7 +110,7 @@ public class PlayerController : NetworkBehaviour
         }
         else if (task is TurretTask turretTask)
         {
-            turretTask.SetPlayerPosition();
+            turretTask.SetPlayerPosition(gameObject);
         }
 
         // The task clears its callbacks when it ends, so they are added for each run.

@@ -23,23 +23,23 @@ public class TurretTask : TaskBase
 
     private void Start()
     {
-        _nIsShooting.Value = false;
+        if (IsServer) _nIsShooting.Value = false;
     }
 
-    public void SetPlayerPosition()
+    public void SetPlayerPosition(GameObject playerObject)
     {
-        // This finds the player by the name a spawned instance gets. Assigning constraints
+        // The player who starts the task is placed. Assigning constraints
         // replaces every earlier flag, so only Y position stays frozen.
-        player = GameObject.Find("Player(Clone)");
+        player = playerObject;
         player.transform.position = _shootingCamera.transform.position;
         player.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionY;
     }
 
     public void TurretRotation(Vector2 inputValue, Vector2 turretRotationAngles)
     {
-        // Rotate is relative, so input.x adds to the current yaw each call. Barrel pitch is
-        // absolute, set from the angle given.
-        _turretRotation.transform.Rotate(0,0,inputValue.x);
+        // Rotate is relative, so input.x adds to the current yaw each call; on the server the RPC
+        // below turns it once. Barrel pitch is absolute, set from the angle given.
+        if (!IsServer) _turretRotation.transform.Rotate(0,0,inputValue.x);
         _leftBarrel.transform.localRotation = Quaternion.Euler(-turretRotationAngles.y, 0, 0);
         _rightBarrel.transform.localRotation = Quaternion.Euler(-turretRotationAngles.y, 0, 0);
 

@@ -237,7 +237,7 @@ public class GameTests : IDisposable
         Enter("TurretArea");
         Assert.Equal(Find("ShootingCamera").transform.position, PlayerPosition);
         Run("input Look 10 20");
-        Assert.NotEqual(0, Find("TurretRotation").transform.localRotation.eulerAngles.z);
+        Assert.Equal(10, Find("TurretRotation").transform.localRotation.eulerAngles.z, 3);
         Assert.All(new[] { "LeftBarrel", "RightBarrel" }, barrel => Assert.Equal(340, Find(barrel).transform.localRotation.eulerAngles.x, 3));
         Run("input Shoot 1");
         Assert.NotNull(Find("MultipleShot"));
