@@ -16,14 +16,14 @@ public class TurretTask : TaskBase
     [SerializeField] GameObject _shootingCamera;
     GameObject player;
 
-    NetworkVariable<bool> _nIsShooting = new(false);
+    NetworkVariable<bool> _nIsSingleShot = new(false);
 
     public override string AnimationTriggerName => "TaskTrigger";
     public override string InputActionMapName => "Turret";
 
     private void Start()
     {
-        if (IsServer) _nIsShooting.Value = false;
+        if (IsServer) _nIsSingleShot.Value = false;
     }
 
     public void SetPlayerPosition(GameObject playerObject)
@@ -62,8 +62,8 @@ public class TurretTask : TaskBase
     public void SwitchAmmoServerRpc()
     {
         // True means single shot and false means rapid fire, as the log shows.
-        _nIsShooting.Value = !_nIsShooting.Value;
-        Debug.Log(_nIsShooting.Value ? "Single Shot" : "Multiple Shot");
+        _nIsSingleShot.Value = !_nIsSingleShot.Value;
+        Debug.Log(_nIsSingleShot.Value ? "Single Shot" : "Multiple Shot");
     }
 
     [ClientRpc]
@@ -94,7 +94,7 @@ public class TurretTask : TaskBase
     {
         // Each effect shows only while pressed in its own mode. A release turns both off. The
         // local SetActive gives instant feedback before the RPC round trip.
-        if (inputValue.isPressed && _nIsShooting.Value)
+        if (inputValue.isPressed && _nIsSingleShot.Value)
         {
             if (IsClient)
             {
@@ -108,7 +108,7 @@ public class TurretTask : TaskBase
             SingleShotServerRpc(false);
         }
 
-        if (inputValue.isPressed && !_nIsShooting.Value)
+        if (inputValue.isPressed && !_nIsSingleShot.Value)
         {
             if (IsClient)
             {
