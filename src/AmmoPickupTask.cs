@@ -33,9 +33,9 @@ public class AmmoPickupTask : TaskBase
             // Only the server moves the item. bone must be assigned before StartTask, because it
             // is dereferenced every frame.
             transform.position = bone.transform.position;
-            Vector3 selectedWeaponRotation = bone.transform.parent.transform.rotation.eulerAngles;
+            Vector3 boneParentRotation = bone.transform.parent.rotation.eulerAngles;
             // Keeps only the parent's yaw, plus 90 degrees: a yaw of 30 gives 120.
-            transform.rotation = Quaternion.Euler(0, selectedWeaponRotation.y + 90, 0);
+            transform.rotation = Quaternion.Euler(0, boneParentRotation.y + 90, 0);
         }
     }
 }
