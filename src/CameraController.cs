@@ -21,12 +21,7 @@ public class CameraController : MonoBehaviour
 
     void OnLook(InputValue value)
     {
-        var axisValue = value.Get<Vector2>();
-
-        float x = axisValue.x;
-        float y = axisValue.y;
-
-        _lookAngles += new Vector2(x, y);
+        _lookAngles += value.Get<Vector2>();
 
         // Pitch is clamped to ±45 degrees. Yaw keeps accumulating without a limit.
         _lookAngles.y = Mathf.Clamp(_lookAngles.y, -_MAX_CAMERA_PITCH, _MAX_CAMERA_PITCH);
