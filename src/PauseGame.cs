@@ -33,9 +33,7 @@ public class PauseGame : NetworkBehaviour
     [ServerRpc(RequireOwnership = false)]
     private void SwitchToLobbyServerRpc()
     {
-        {
-            NetworkManager.SceneManager.LoadScene("LobbyScene", LoadSceneMode.Single);
-        }
+        NetworkManager.SceneManager.LoadScene("LobbyScene", LoadSceneMode.Single);
     }
 
     /// <summary>
@@ -78,9 +76,7 @@ public class PauseGame : NetworkBehaviour
     [ServerRpc(RequireOwnership = false)]
     private void DisonnectServerRpc(ulong clientID)
     {
-        {
-            NetworkManager.DisconnectClient(clientID);
-        }
+        NetworkManager.DisconnectClient(clientID);
     }
 
     /// <summary>
@@ -89,9 +85,7 @@ public class PauseGame : NetworkBehaviour
     [ServerRpc]
     private void SwitchToMenuServerRpc()
     {
-        {
-            UnityEngine.SceneManagement.SceneManager.LoadScene("MenuScene", LoadSceneMode.Single);
-        }
+        UnityEngine.SceneManagement.SceneManager.LoadScene("MenuScene", LoadSceneMode.Single);
     }
 
     /// <summary>

@@ -74,17 +74,13 @@ public class PilotStation : TaskBase
     [ServerRpc(RequireOwnership = false)]
     public void MoveServerRpc(Vector3 newDirection)
     {
-        {
-            nDirection.Value = newDirection;
-        }
+        nDirection.Value = newDirection;
     }
 
     [ServerRpc]
     public void LookServerRpc(Vector2 newLookAngles)
     {
-        {
-            nLookAngles.Value = newLookAngles;
-        }
+        nLookAngles.Value = newLookAngles;
     }
 
 
