@@ -8,7 +8,7 @@ public class HostLeavesLobby : NetworkBehaviour
     {
         if (status != SceneEventProgressStatus.Started)
         {
-            Debug.LogWarning($"Failed to load {"MenuScene"} " +
+            Debug.LogWarning("Failed to load MenuScene " +
                   $"with a {nameof(SceneEventProgressStatus)}: {status}");
             return;
         }
